@@ -73,9 +73,9 @@ namespace CreateDocuments.Rul
         {
             SettingsControls = new WpfSettingsControl[]
             {
-                new WpfSettingsControl(this, chkRemoveDoc, "chkRemoveDoc", null, 0, "0"),
+                new WpfSettingsControl(this, chkRemoveDoc, "chkRemoveDoc", true, 0, "0"),
                 new WpfSettingsControl(this, chkCreateFieldsOnly, "chkCreateFieldsOnly", null, 0, "0"),
-                new WpfSettingsControl(this, chkCreateBatchFields, "chkCreateBatchFields", null, 0, "0")
+                new WpfSettingsControl(this, chkCreateBatchFields, "chkCreateBatchFields", true, 0, "0")
            };
         }
 
