@@ -9,6 +9,8 @@ namespace CreateDocuments.Rul
     /// </summary>
     public partial class Frame : Window
     {
+        wpfCDUI rsui;
+
         public Frame()
         {
             InitializeComponent();
@@ -17,8 +19,10 @@ namespace CreateDocuments.Rul
         public Frame(CreateDocuments.Rul.Ruleset ruleset)
         {
             InitializeComponent();
-            rsui.Ruleset = ruleset;
-
+            // The ruleset's own panel: bound, read and with its restore point taken, so that Save
+            // and Close reach the control that Ruleset.OnSet and CanCloseRS talk to.
+            rsui = (wpfCDUI)ruleset.GetRulesetControl();
+            rsuiHost.Child = rsui;
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
@@ -45,6 +49,8 @@ namespace CreateDocuments.Rul
                 DialogResult d = (DialogResult)rsui.Ruleset.Result;
                 DialogResult = d == System.Windows.Forms.DialogResult.OK;
             }
+            // The panel is reused, so it is released for the next dialog.
+            rsuiHost.Child = null;
         }
     }
 }
