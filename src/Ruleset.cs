@@ -68,9 +68,7 @@ namespace CreateDocuments.Rul
         /// </summary>
         public override string GetRuleset()
         {
-            string strCrap = Properties.Resources.RulesetTemplate;
-
-            Properties.Settings oSettings = Properties.Settings.Default;
+            string strRuleset = Properties.Resources.RulesetTemplate;
 
             string strsRemoveDocStructure = "True";
             // The stored checkbox value is inverted here: a stored "true" (any case) writes
@@ -97,7 +95,7 @@ namespace CreateDocuments.Rul
             // description, remove structure, document count, fields only, batch fields. Any
             // literal brace in the template must be doubled, or String.Format throws a
             // FormatException.
-            strCrap = String.Format(strCrap,
+            strRuleset = String.Format(strRuleset,
                 Properties.Resources.RulesetName,
                 Properties.Resources.RulesetDescription,
                 strsRemoveDocStructure,
@@ -106,7 +104,7 @@ namespace CreateDocuments.Rul
                 strsCreateBatchFields
                 );
 
-            return strCrap;
+            return strRuleset;
         }
 
         /// <summary>
@@ -124,7 +122,7 @@ namespace CreateDocuments.Rul
             oFrame.ShowDialog();
             // DialogResult is nullable. Closing without setting it (null) and an explicit false
             // both return 2, meaning the data is unchanged.
-            if (oFrame.DialogResult != null && true == (bool)oFrame.DialogResult) return 1;
+            if (oFrame.DialogResult == true) return 1;
             return 2;
         }
 
