@@ -15,7 +15,7 @@ namespace CreateDocuments.Rul
     /// </summary>
     struct Keys 
     {
-        internal const string chkBoxRemoveDoc = "chkRemoveDoc";
+        internal const string chkRemoveDoc = "chkRemoveDoc";
         internal const string chkCreateFieldsOnly = "chkCreateFieldsOnly";
         internal const string chkCreateBatchFields = "chkCreateBatchFields";
         internal const string RSName = "RulesetName";
@@ -74,7 +74,7 @@ namespace CreateDocuments.Rul
             // The stored checkbox value is inverted here: a stored "true" (any case) writes
             // "False" into the template, and any other value, including an empty one, writes
             // "True".
-            if (AppString(Keys.chkBoxRemoveDoc).ToLower() == "true") strsRemoveDocStructure = "False";
+            if (AppString(Keys.chkRemoveDoc).ToLower() == "true") strsRemoveDocStructure = "False";
 
             string strsCreateFieldsOnly = "False";
             // This option is not inverted: only a stored "true" (any case) gives "True", so the
