@@ -315,7 +315,7 @@ namespace CreateDocuments.Rul
             {
                 if (oValue is string || oValue == null)
                 {
-                    OnNewMapOnOpen(strName.Substring("DCOMapOpenRule:".Length), oValue == null ? null : oValue as string);
+                    OnNewMapOnOpen(strName.Substring("DCOMapOpenRule:".Length), oValue as string);
                 }
                 return;
             }
@@ -323,7 +323,7 @@ namespace CreateDocuments.Rul
             {
                 if (oValue is string || oValue == null)
                 {
-                    OnNewMapOnClose(strName.Substring("DCOMapCloseRule:".Length), oValue == null ? null : oValue as string);
+                    OnNewMapOnClose(strName.Substring("DCOMapCloseRule:".Length), oValue as string);
                 }
                 return;
             }
