@@ -509,7 +509,7 @@ namespace CreateDocuments.Rul
             if (add)
                 cmb.Items.Insert(0, Value);
             for (int i = 0, iEnd = Math.Min(10, cmb.Items.Count); i < iEnd; ++i)
-                Value += "|" + cmb.Items[i];
+                Value += Keys.CmbSplit + cmb.Items[i];
             return Value;
         }
 
@@ -518,7 +518,7 @@ namespace CreateDocuments.Rul
             // Empty entries are dropped, so an empty saved text lets the first history item become
             // the text: "|a|b" gives text "a" and item "b". Items are appended to whatever the
             // list already holds.
-            string[] values = strValues.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] values = strValues.Split(new string[] { Keys.CmbSplit }, StringSplitOptions.RemoveEmptyEntries);
             string Text = 0 < values.Length ? values[0] : "";
             for (int i = 1; i < values.Length; ++i)
                 cmb.Items.Add(values[i]);
