@@ -88,9 +88,9 @@ namespace CreateDocuments.Rul
             return oCurrentSetupDCO == null ? "" : oCurrentSetupDCO.Name;
         }
 
-        public bool IsCurrentDCOLevel(int isItMe)
+        public bool IsCurrentDCOLevel(int level)
         {
-            return (oCurrentSetupDCO != null && oCurrentSetupDCO.ObjectType == isItMe);
+            return (oCurrentSetupDCO != null && oCurrentSetupDCO.ObjectType == level);
         }
 
         /// <summary>
